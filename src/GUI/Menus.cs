@@ -1,0 +1,12 @@
+namespace thaums.GUI
+{
+    internal enum Menus
+    {
+        /// <summary>
+        /// Identifies which menu is shown.
+        /// </summary>
+        StartMenu,
+        JoinMenu,
+        InGameMenu
+    }
+}

@@ -82,6 +82,11 @@ namespace thaums.Action
             if (State.CurrentTurn >= State.Teams.Count)
                 State.CurrentTurn = 0;
 
+            // A team that lost characters since its last turn, its active one too, can hold an
+            // index past its last character.
+            if (activeTeam.CurrentTurn >= activeTeam.Characters.Count)
+                activeTeam.CurrentTurn = 0;
+
             if (Entities.Count > 0 && !State.BetweenTurns && activeTeam.Characters.Count > 0)
             {
                 activeTeam.ActiveCharacter.IsActive = true;

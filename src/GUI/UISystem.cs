@@ -406,8 +406,11 @@ namespace thaums.GUI
                 return;
             }
 
-            // Max throws when there are no teams. A team with no characters makes the modulo below
-            // divide by zero.
+            // Max throws when there are no teams. A team emptied this tick waits for ActionSystem to
+            // end the match on the next one, and has no roster to lay out until then.
+            if (State.Teams.Any(team => team.Characters.Count == 0))
+                return;
+
             var maxChars = State.Teams.Select(team => team.Characters.Count()).Max();
             // Counts slots for every team at the largest team size; a smaller team repeats
             // characters through the modulo wrap.
@@ -474,7 +477,7 @@ namespace thaums.GUI
                     foreach (var cmd in character.GetDisplayList())
                     {
                         var c = cmd;
-                        if (c.Type == DisplayCommandType.Sprite)
+                        if (c.Type == CommandType.DrawImage)
                         {
                             // Sprites in the roster are drawn with a white tint shader effect, and
                             // only sprite commands are copied.

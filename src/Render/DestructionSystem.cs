@@ -121,7 +121,7 @@ namespace thaums.Render
 			graphics.Clear(Color.Transparent);
 
 			batch.Begin(SpriteSortMode.Immediate, null, null, null, null, Shaders.PlatformFringe);
-			batch.Draw(unfringed, Vector2.Zero);
+			batch.Draw(unfringed, Vector2.Zero, Color.White);
 			batch.End();
 		}
 
@@ -132,7 +132,7 @@ namespace thaums.Render
 			graphics.Clear(Color.Transparent);
 
 			batch.Begin(SpriteSortMode.Immediate, null, null, null, null, Shaders.PlatformMask);
-			batch.Draw(texture, Vector2.Zero);
+			batch.Draw(texture, Vector2.Zero, Color.White);
 			batch.End();
 		}
 
@@ -143,7 +143,7 @@ namespace thaums.Render
 			graphics.Clear(Color.Transparent);
 
 			batch.Begin(SpriteSortMode.Immediate, null, null, null, null, Shaders.PlatformFringe);
-			batch.Draw(unfringed, Vector2.Zero);
+			batch.Draw(unfringed, Vector2.Zero, Color.White);
 			batch.End();
 		}
 	}

@@ -24,13 +24,13 @@ namespace thaums.Render
 		public static ShaderEffect OpaqueTint(Color rgb)
 		{
 			var rgbV = rgb.ToVector3();
-			var packed = new Color(rgbV.X, rgbV.Y, rgbV.Z, (byte)EffectType.OpaqueTint);
+			var packed = new Color(rgbV.X, rgbV.Y, rgbV.Z, EffectType.OpaqueTint);
 			return new ShaderEffect(packed.PackedValue);
 		}
 
 		public static ShaderEffect Pulse()
 		{
-			var packed = new Color(1f, 1f, 1f, (byte)EffectType.Pulse);
+			var packed = new Color(1f, 1f, 1f, EffectType.Pulse);
 			return new ShaderEffect(packed.PackedValue);
 		}
 

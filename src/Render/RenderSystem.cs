@@ -160,7 +160,6 @@ namespace thaums.Render
 						sourceRectangle: null,
 						origin: textureOrigin,
 						rotation: orientation,
-						scale: command.Scale,
 						color: command.ShaderEffect,
 						effects: command.Flip,
 						layerDepth: 0f);
@@ -168,7 +167,7 @@ namespace thaums.Render
 				case CommandType.DrawText:
 					SpriteFont font = Fonts.Data[command.CommandParam1];
 					batch.DrawString(
-						font: font,
+						spriteFont: font,
 						text: command.CommandParam2,
 						position: location + command.Offset,
 						color: command.ShaderEffect,

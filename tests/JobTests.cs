@@ -89,7 +89,7 @@ namespace thaums.Tests
             {
                 var game = fixture.Game;
                 game.Begin(GameMode.BeginStartScreen);
-                game.Press(Keys.Down);
+                game.Press(Keys.Up, Keys.Up, Keys.Down);
                 Assert.Equal(new ID((int)Menus.StartMenu, 1), TestGame.Private(typeof(UISystem), game.UI, "activeElement"));
 
                 game.Press(Keys.Up, Keys.Enter);
@@ -151,6 +151,176 @@ namespace thaums.Tests
                 game.MaskBuffers[ground.Index].GetData(drawn);
                 Assert.Equal(0, drawn[hole].A);
                 Assert.Contains(drawn.Skip(hole - 16).Take(32), c => c.R == 255 && c.G == 204 && c.A == 255);
+            });
+        }
+
+        [Fact]
+        public void ALightningBoltKillsTheWizardsItTouchesAndPassesThroughTerrain()
+        {
+            fixture.Run(() =>
+            {
+                var game = fixture.Game;
+                game.Begin(GameMode.BeginGame);
+                var caster = game.State.Teams[0].Characters[0];
+                var victim = game.State.Teams[1].Characters[0];
+                var ground = game.All<Platform>().Single(p => p.Track == null);
+                var bits = (byte[])ground.CollisionBits.Clone();
+                game.State.AddEntity(new LightningBolt(caster) { Location = victim.Location + new Vector2(0, 40), Velocity = new Vector2(0, 600) });
+                game.Ticks(60);
+
+                Assert.True(victim.IsTombstone);
+                Assert.Equal(2, game.State.Teams[1].Characters.Count);
+                Assert.Empty(game.All<Explosion>());
+                Assert.Equal(bits, ground.CollisionBits);
+            });
+        }
+
+        [Fact]
+        public void AWizardFallsThroughABurntHoleAndIsRemovedBelowTheWorld()
+        {
+            fixture.Run(() =>
+            {
+                var game = fixture.Game;
+                game.Begin(GameMode.BeginGame);
+                var wizard = game.State.Teams[1].Characters[0];
+                var standing = wizard.Location;
+                game.Ticks(30);
+                Assert.Equal(standing.Y, wizard.Location.Y);
+
+                // Burns every platform away under the wizard, the ground too.
+                foreach (var platform in game.All<Platform>())
+                    for (var x = 0; x < platform.Size.X; x++)
+                        if (Math.Abs(platform.Location.X + x - wizard.Location.X - wizard.Size.X / 2) < wizard.Size.X)
+                            for (var y = 0; y < platform.Size.Y; y++)
+                                platform.CollisionBits[y * platform.Size.X + x] = 0;
+                game.Ticks(120);
+
+                Assert.True(wizard.IsTombstone);
+                Assert.DoesNotContain(wizard, game.State.Teams[1].Characters);
+            });
+        }
+
+        [Fact]
+        public void KillingTheLastWizardOfATeamWithASpellShowsTheWinThenTheStartScreen()
+        {
+            fixture.Run(() =>
+            {
+                var game = fixture.Game;
+                game.Begin(GameMode.BeginGame);
+                var losers = game.State.Teams[1];
+                losers.Characters[1].Location = new Vector2(100, 2000);
+                losers.Characters[2].Location = new Vector2(100, 2000);
+                game.Ticks(1);
+                var last = losers.Characters.Single();
+                game.State.AddEntity(new LightningBolt(game.State.Teams[0].Characters[0]) { Location = last.Location + new Vector2(10, 10) });
+                game.Ticks(3);
+
+                Assert.Equal(GameMode.EndGame, game.State.Mode);
+                Assert.Equal(new[] { game.State.Teams[0].Name + " Win!" }, game.Texts());
+                game.Ticks(80);
+                Assert.Equal(GameMode.EndGame, game.State.Mode);
+                Update(game, 1.5);
+                Assert.Equal(GameMode.RunStartScreen, game.State.Mode);
+            });
+        }
+
+        /// <summary>
+        /// The win screen counts down in real time, whatever the simulation does.
+        /// </summary>
+        private static void Update(TestGame game, double seconds)
+        {
+            typeof(Game).GetMethod("Update", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(game, new object[] { new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds)) });
+        }
+
+        [Fact]
+        public void ThePauseMenuResumesRestartsAndExits()
+        {
+            fixture.Run(() =>
+            {
+                var game = fixture.Game;
+                game.Begin(GameMode.BeginGame);
+                var teams = game.State.Teams;
+                game.Press(Keys.Escape);
+                Assert.Equal(Menus.InGameMenu, game.State.MenuStack.Peek());
+                Assert.Contains("Resume Game", game.Texts());
+
+                game.Press(Keys.Enter);
+                Assert.Empty(game.State.MenuStack);
+                Assert.Same(teams, game.State.Teams);
+
+                game.Press(Keys.Escape, Keys.Down, Keys.Enter);
+                game.Ticks(1);
+                Assert.Equal(GameMode.RunGame, game.State.Mode);
+                Assert.NotSame(teams, game.State.Teams);
+
+                game.Press(Keys.Escape, Keys.Down, Keys.Down);
+                game.Ticks(1, Keys.Enter);
+                Assert.Equal(GameMode.ExitApplication, game.State.Mode);
+                game.State.Mode = GameMode.BeginStartScreen;
+            });
+        }
+
+        [Fact]
+        public void TheJoinMenuEditsTheHostAndCancelGoesBack()
+        {
+            fixture.Run(() =>
+            {
+                var game = fixture.Game;
+                game.Begin(GameMode.BeginStartScreen);
+                game.Press(Keys.Up, Keys.Up, Keys.Down, Keys.Enter);
+                Assert.Equal(Menus.JoinMenu, game.State.MenuStack.Peek());
+                Assert.Equal("127.0.0.1", game.State.JoinHost);
+
+                game.Press(Keys.Back, Keys.D2, Keys.OemPeriod, Keys.X);
+                Assert.Equal("127.0.0.2.x", game.State.JoinHost);
+
+                game.Press(Keys.Down, Keys.Enter);
+                Assert.Equal(Menus.StartMenu, game.State.MenuStack.Peek());
+                game.Press(Keys.Down, Keys.Down);
+                game.Ticks(1, Keys.Enter);
+                Assert.Equal(GameMode.ExitApplication, game.State.Mode);
+                game.State.Mode = GameMode.BeginStartScreen;
+            });
+        }
+
+        [Fact]
+        public void DebugKeysShowTheOverlayAndSlowTime()
+        {
+            fixture.Run(() =>
+            {
+                var game = fixture.Game;
+                game.Begin(GameMode.BeginGame);
+                game.Press(Keys.F1);
+                Assert.Contains(game.Texts(), text => text.StartsWith("Simulation entities: "));
+                game.Press(Keys.F1);
+
+                game.Press(Keys.F2);
+                var platform = game.All<Platform>().First(p => p.Track != null);
+                var before = platform.Location;
+                game.Ticks(10);
+                Assert.Equal(40f * 1 / 60, Vector2.Distance(before, platform.Location), 3);
+                // Keys are read once a tick, and a tick now takes ten updates.
+                game.Ticks(10, Keys.F2);
+                game.Ticks(10);
+                Assert.False(game.State.DebugSlowTime);
+            });
+        }
+
+        [Fact]
+        public void ContentLoadsFromThePackedArchiveWhenTheFolderIsAbsent()
+        {
+            fixture.Run(() =>
+            {
+                var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                Directory.CreateDirectory(folder);
+                ZipFile.CreateFromDirectory("Content", Path.Combine(folder, "Content.xnbz"));
+                var content = new PackedContentManager(fixture.Game.Services) { RootDirectory = Path.Combine(folder, "Content") };
+
+                Assert.Equal(16, content.Load<Texture2D>("textures/fireball-effect").Width);
+                Assert.NotNull(content.Load<Effect>("shaders/platform-fringe").Parameters["FringeColour"]);
+                content.Unload();
+                Directory.Delete(folder, true);
             });
         }
     }

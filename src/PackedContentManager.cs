@@ -29,7 +29,14 @@ namespace thaums {
                 // Entry names must match the asset path plus .xnb exactly, including separators
                 // and case.
                 if (entry.FullName == assetName + ".xnb") {
-                    return entry.Open();
+                    // MonoGame's readers take a block in one Read call, which an entry's inflating
+                    // stream may answer in part, so the entry is read into memory first.
+                    var stream = new MemoryStream();
+                    using (var inflating = entry.Open()) {
+                        inflating.CopyTo(stream);
+                    }
+                    stream.Position = 0;
+                    return stream;
                 }
             }
 

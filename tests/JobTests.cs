@@ -317,7 +317,7 @@ namespace thaums.Tests
                 ZipFile.CreateFromDirectory("Content", Path.Combine(folder, "Content.xnbz"));
                 var content = new PackedContentManager(fixture.Game.Services) { RootDirectory = Path.Combine(folder, "Content") };
 
-                Assert.Equal(16, content.Load<Texture2D>("textures/fireball-effect").Width);
+                Assert.NotNull(content.Load<SpriteFont>("fonts/choco-12"));
                 Assert.NotNull(content.Load<Effect>("shaders/platform-fringe").Parameters["FringeColour"]);
                 content.Unload();
                 Directory.Delete(folder, true);

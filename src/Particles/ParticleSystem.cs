@@ -48,7 +48,7 @@ namespace thaums.Particles
                     // Fades with the life left; the alpha stays above the sprite shader's
                     // effect selectors.
                     var life = (float)(particle.TTL / Lifetime(emitter.Mode));
-                    particle.Color = Color.White * MathHelper.Clamp(0.3f + 0.7f * life, 0.3f, 1f);
+                    particle.Color = Color.White * (0.3f + 0.7f * life);
 
                     var size = Content.Textures.Data[particle.Texture].Bounds.Size.ToVector2() * particle.Scale;
                     emitter.DisplayList.Add(DisplayCommand.Sprite(

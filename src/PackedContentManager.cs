@@ -48,9 +48,9 @@ namespace thaums {
             base.Unload();
 
             if (this.archive != null) {
-                // The field is not cleared, so a later load after Unload would use the disposed
-                // archive.
+                // Cleared so that a later load opens the archive again.
                 this.archive.Dispose();
+                this.archive = null;
             }
         }
     }

@@ -151,6 +151,18 @@ namespace thaums.Tests
                 game.MaskBuffers[ground.Index].GetData(drawn);
                 Assert.Equal(0, drawn[hole].A);
                 Assert.Contains(drawn.Skip(hole - 16).Take(32), c => c.R == 255 && c.G == 204 && c.A == 255);
+
+                // One flying up and to the left burns the path it flew, before its explosion does.
+                var path = (700 - 652) * ground.Size.X + 900 - (int)ground.Location.X;
+                game.State.AddEntity(new Fireball(caster) { Location = new Vector2(900, 700), Velocity = new Vector2(-300, -300) });
+                game.Ticks(2);
+                Assert.Equal(0, ground.CollisionBits[path]);
+
+                // A slow frame runs all the explosion's ticks before it draws, and shows what they burnt.
+                Update(game, 60 * Game.SIM_SPF);
+                game.Ticks(1);
+                game.MaskBuffers[ground.Index].GetData(drawn);
+                Assert.Equal(0, drawn[(696 - 652) * ground.Size.X + 891 - (int)ground.Location.X].A);
             });
         }
 
@@ -319,6 +331,9 @@ namespace thaums.Tests
 
                 Assert.NotNull(content.Load<SpriteFont>("fonts/choco-12"));
                 Assert.NotNull(content.Load<Effect>("shaders/platform-fringe").Parameters["FringeColour"]);
+                content.Unload();
+                // Unloaded content loads again from the archive.
+                Assert.NotNull(content.Load<SpriteFont>("fonts/choco-12"));
                 content.Unload();
                 Directory.Delete(folder, true);
             });

@@ -30,9 +30,6 @@ namespace thaums.Render
 			for (int i = 0; i < Entities.Count; i++)
 			{
 				IDestructible entity = Entities[i];
-				// Cleared on every fixed step, so only hits from the latest step mark the mask for
-				// rebuilding.
-				entity.IsMaskDirty = false;
 
 				foreach (Collision collision in entity.Collisions)
 				{
@@ -94,6 +91,8 @@ namespace thaums.Render
 				UpdateUnfringed(maskBuffers[entity.Index], entity.Unfringed, entity.Mask);
 				UpdateFringed(entity.Unfringed, maskBuffers[entity.Index]);
 				graphics.SetRenderTarget(null);
+				// Cleared once drawn, so hits from every fixed step since the last frame are shown.
+				entity.IsMaskDirty = false;
 			}
 		}
 

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 using Microsoft.Xna.Framework;
@@ -23,26 +24,24 @@ namespace thaums.Render
             var trace_delta = trace_ptr - source.PreviousLocation;
             var trace_angle_delta = trace_angle - source.PreviousOrientation;
 
-            // traces over the longest axis
-            if (trace_delta.X > trace_delta.Y)
+            // traces over the longest axis, in either direction
+            if (Math.Abs(trace_delta.X) > Math.Abs(trace_delta.Y))
             {
-                // Only runs for positive deltas; a delta in the negative direction falls through
-                // to the other branch and may stamp only once or not at all.
-                for (var t = 0; t <= trace_delta.X; t++)
+                for (var t = 0; t <= Math.Abs(trace_delta.X); t++)
                 {
                     DamageMask(source_bits, target, new Rectangle(trace_ptr.ToPoint(), source_bounds.Size), target_bounds, trace_angle);
-                    trace_ptr -= trace_delta / trace_delta.X;
-                    trace_angle -= trace_angle_delta / trace_delta.X;
+                    trace_ptr -= trace_delta / Math.Abs(trace_delta.X);
+                    trace_angle -= trace_angle_delta / Math.Abs(trace_delta.X);
                 }
             }
             else
                 if (trace_delta != Vector2.Zero)
                 {
-                    for (var t = 0; t <= trace_delta.Y; t++)
+                    for (var t = 0; t <= Math.Abs(trace_delta.Y); t++)
                     {
                         DamageMask(source_bits, target, new Rectangle(trace_ptr.ToPoint(), source_bounds.Size), target_bounds, trace_angle);
-                        trace_ptr -= trace_delta / trace_delta.Y;
-                        trace_angle -= trace_angle_delta / trace_delta.Y;
+                        trace_ptr -= trace_delta / Math.Abs(trace_delta.Y);
+                        trace_angle -= trace_angle_delta / Math.Abs(trace_delta.Y);
                     }
                 }
                 else
@@ -85,12 +84,11 @@ namespace thaums.Render
 
                         if (target_bounds.Contains(target_pos))
                         {
-                            // Widens each hit to a 3x3 neighbourhood to close gaps from rounding.
-                            // Because i >= 0 is a loop condition, a hit at column 0 skips that
-                            // neighbourhood entirely; the same holds for j at row 0.
-                            for (var i = target_pos.X - 1; i >= 0 && i <= target_pos.X + 1 && i < targetBounds.Width; i++)
+                            // Widens each hit to a 3x3 neighbourhood to close gaps from rounding,
+                            // cut off at the target's edges.
+                            for (var i = Math.Max(target_pos.X - 1, 0); i <= target_pos.X + 1 && i < targetBounds.Width; i++)
                             {
-                                for (var j = target_pos.Y - 1; j >= 0 && j <= target_pos.Y + 1 && j < targetBounds.Height; j++)
+                                for (var j = Math.Max(target_pos.Y - 1, 0); j <= target_pos.Y + 1 && j < targetBounds.Height; j++)
                                 {
                                     // Bitwise AND with the inverted source byte clears only the
                                     // bits set in the mask.

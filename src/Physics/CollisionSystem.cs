@@ -24,15 +24,14 @@ namespace thaums.Physics
                 // an entity not yet reached.
                 Entities[i].CollidedLastFrame = Entities[i].CollidedThisFrame;
                 Entities[i].CollidedThisFrame = false;
+                // Cleared here too, because a pair test records itself on both entities' lists.
+                Entities[i].Collisions.Clear();
             }
 
             int bbTests = 0, pTests = 0;
 
             for (var i = 0; i < Entities.Count; i++)
             {
-                // Clears only entity i's list, yet earlier entities may already have added
-                // themselves to it; a pair that collides both ways is recorded twice on each side.
-                Entities[i].Collisions.Clear();
                 for (var j = 0; j < Entities.Count; j++)
                 {
                     if (i == j) continue;
@@ -58,6 +57,8 @@ namespace thaums.Physics
                     Entities[i].CollidedThisFrame = true;
                     Entities[j].CollidedThisFrame = true;
 
+                    // A pair that both entities test is recorded once, by the first test.
+                    if (Entities[i].Collisions.Exists(collision => collision.Target == Entities[j])) continue;
                     Entities[i].Collisions.Add(new Collision {Target = Entities[j], Intersection = test.Intersection});
                     Entities[j].Collisions.Add(new Collision {Target = Entities[i], Intersection = test.Intersection});
                 }

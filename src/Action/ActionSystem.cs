@@ -151,7 +151,8 @@ namespace thaums.Action
                 }
             }
 
-            if (Content.Sounds.LightningBolt.State == SoundState.Stopped)
+            // One spell a turn: a fireball cast in this same step ends the turn first.
+            if (!endedTurn && Content.Sounds.LightningBolt.State == SoundState.Stopped)
             {
                 if (input.PadPressed(activeCharacter.Team.Controller.Value, Buttons.Y) || input.KeyPressed(Keys.B))
                 {

@@ -23,25 +23,27 @@ namespace thaums.Render
             var trace_angle = source.Orientation;
             var trace_delta = trace_ptr - source.PreviousLocation;
             var trace_angle_delta = trace_angle - source.PreviousOrientation;
+            // How far the source moved along each axis, whichever way it went.
+            var trace_span = new Vector2(Math.Abs(trace_delta.X), Math.Abs(trace_delta.Y));
 
             // traces over the longest axis, in either direction
-            if (Math.Abs(trace_delta.X) > Math.Abs(trace_delta.Y))
+            if (trace_span.X > trace_span.Y)
             {
-                for (var t = 0; t <= Math.Abs(trace_delta.X); t++)
+                for (var t = 0; t <= trace_span.X; t++)
                 {
                     DamageMask(source_bits, target, new Rectangle(trace_ptr.ToPoint(), source_bounds.Size), target_bounds, trace_angle);
-                    trace_ptr -= trace_delta / Math.Abs(trace_delta.X);
-                    trace_angle -= trace_angle_delta / Math.Abs(trace_delta.X);
+                    trace_ptr -= trace_delta / trace_span.X;
+                    trace_angle -= trace_angle_delta / trace_span.X;
                 }
             }
             else
                 if (trace_delta != Vector2.Zero)
                 {
-                    for (var t = 0; t <= Math.Abs(trace_delta.Y); t++)
+                    for (var t = 0; t <= trace_span.Y; t++)
                     {
                         DamageMask(source_bits, target, new Rectangle(trace_ptr.ToPoint(), source_bounds.Size), target_bounds, trace_angle);
-                        trace_ptr -= trace_delta / Math.Abs(trace_delta.Y);
-                        trace_angle -= trace_angle_delta / Math.Abs(trace_delta.Y);
+                        trace_ptr -= trace_delta / trace_span.Y;
+                        trace_angle -= trace_angle_delta / trace_span.Y;
                     }
                 }
                 else

@@ -153,7 +153,7 @@ namespace thaums.Tests
                 Assert.Contains(drawn.Skip(hole - 16).Take(32), c => c.R == 255 && c.G == 204 && c.A == 255);
 
                 // One flying up and to the left burns the path it flew, before its explosion does.
-                var path = (700 - 652) * ground.Size.X + 900 - (int)ground.Location.X;
+                var path = (700 - (int)ground.Location.Y) * ground.Size.X + 900 - (int)ground.Location.X;
                 game.State.AddEntity(new Fireball(caster) { Location = new Vector2(900, 700), Velocity = new Vector2(-300, -300) });
                 game.Ticks(2);
                 Assert.Equal(0, ground.CollisionBits[path]);
@@ -162,7 +162,7 @@ namespace thaums.Tests
                 Update(game, 60 * Game.SIM_SPF);
                 game.Ticks(1);
                 game.MaskBuffers[ground.Index].GetData(drawn);
-                Assert.Equal(0, drawn[(696 - 652) * ground.Size.X + 891 - (int)ground.Location.X].A);
+                Assert.Equal(0, drawn[(696 - (int)ground.Location.Y) * ground.Size.X + 891 - (int)ground.Location.X].A);
             });
         }
 

@@ -105,8 +105,8 @@ namespace thaums {
             // a 960-wide client gives an X scale of 0.5.
             this.state.WorldTransform = 
                 Matrix.CreateScale(
-                    (float)state.ClientBounds.Width / (float)state.WorldBounds.Width, 
-                    (float)state.ClientBounds.Height / (float)state.WorldBounds.Height, 
+                    (float)state.ClientBounds.Width / state.WorldBounds.Width, 
+                    (float)state.ClientBounds.Height / state.WorldBounds.Height, 
                     1.0f);
 
             this.state.Mode = GameMode.BeginStartScreen;

@@ -138,7 +138,7 @@ namespace thaums.Action
             // With no input the current velocity is left alone, so physics and friction keep
             // acting on the character.
             if (velocity != Vector2.Zero)
-                activeCharacter.Velocity = new Vector2(velocity.X, velocity.Y);
+                activeCharacter.Velocity = velocity;
 
             // A new cast is only accepted once the previous cast sound has stopped, which
             // rate-limits spells to the sound's length.

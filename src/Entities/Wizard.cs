@@ -111,7 +111,7 @@ namespace thaums.Entities
 
         public override string ToString()
         {
-            return $@"Wizard('{Title}')";
+            return $"Wizard('{Title}')";
         }
     }
 }

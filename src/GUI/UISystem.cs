@@ -112,11 +112,8 @@ namespace thaums.GUI
         void Label(int font, string text, Point? offset = null, Color? color = null,
             Alignment horizontal = Alignment.Start, Alignment vertical = Alignment.Start)
         {
-            var pos = Point.Zero;
-            Rectangle text_box;
-
             var text_size = Fonts.Data[font].MeasureString(text);
-            text_box = new Rectangle(pos, new Point(text_size.ToPoint().X, text_size.ToPoint().Y));
+            var text_box = new Rectangle(Point.Zero, text_size.ToPoint());
 
             text_box = Align(text_box, horizontal, vertical);
             text_box.Offset(offset ?? Point.Zero);

@@ -122,8 +122,7 @@ namespace thaums.Physics
             for (var x = collisionBounds.Left; x < collisionBounds.Right; x++)
                 for (var y = collisionBounds.Top; y < collisionBounds.Bottom; y++)
                 {
-                    var at = new Vector2(x, y);
-                    var p = at.ToPoint() - targetBounds.Location;
+                    var p = new Point(x, y) - targetBounds.Location;
                     if (rotatedRect.Contains(p) && targetBits[p.Y*targetBounds.Width + p.X] != 0)
                         return new TestResult
                                {

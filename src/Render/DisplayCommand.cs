@@ -40,7 +40,7 @@ namespace thaums.Render
 		/// </summary>
 		public static implicit operator Color(ShaderEffect effect)
 		{
-			return new Color(effect.PackedValue); ;
+			return new Color(effect.PackedValue);
 		}
 	}
 

@@ -373,7 +373,7 @@ namespace thaums.GUI
 
             if (State.MenuStack.Any())
             {
-                Box(State.ClientBounds, null, Color.Black * 0.5f);
+                Box(State.ClientBounds, null, OverlayColor);
 
                 var menu = State.MenuStack.Peek();
 

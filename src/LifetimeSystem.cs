@@ -4,8 +4,8 @@ namespace thaums {
     /// </summary>
     class LifetimeSystem : System<IEntity> {
 
-        public LifetimeSystem(GameState game) :
-            base(game) {
+        public LifetimeSystem(GameState state) :
+            base(state) {
         }
 
         public override void FixedUpdate() {

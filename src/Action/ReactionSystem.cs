@@ -13,7 +13,7 @@ namespace thaums.Action
     {
         private int turnEndTimer;
 
-        public ReactionSystem(GameState game) : base(game)
+        public ReactionSystem(GameState state) : base(state)
         {
         }
 

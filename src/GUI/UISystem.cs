@@ -214,10 +214,10 @@ namespace thaums.GUI
                 var world = State.WorldTransform;
                 foreach (var entity in Entities)
                 {
-                    var collused = entity.CollidedThisFrame || entity.CollidedLastFrame;
+                    var collided = entity.CollidedThisFrame || entity.CollidedLastFrame;
                     // Gold marks attached entities, red those that collided this frame or last,
                     // green the rest.
-                    var col = entity.AttachedTo != null ? Color.Gold : collused ? Color.Firebrick : Color.SpringGreen;
+                    var col = entity.AttachedTo != null ? Color.Gold : collided ? Color.Firebrick : Color.SpringGreen;
                     var text = string.Format("{0}\r\nX: {1} Y: {2}\r\ndX: {3} dY: {4}\r\n{5}",
                         entity, Math.Round(entity.Location.X, 1), Math.Round(entity.Location.Y, 1),
                         Math.Round(entity.Velocity.X, 1), Math.Round(entity.Velocity.Y, 1),

@@ -9,7 +9,7 @@ namespace thaums.Particles
     /// </summary>
     internal class ParticleSystem : System<IEmitter>
     {
-        public ParticleSystem(GameState game) : base(game)
+        public ParticleSystem(GameState state) : base(state)
         {
         }
 

@@ -8,7 +8,7 @@ namespace thaums.Physics
     /// </summary>
     internal class CollisionSystem : System<ICollidable>
     {
-        public CollisionSystem(GameState game) : base(game) {}
+        public CollisionSystem(GameState state) : base(state) {}
 
         public override void FixedUpdate()
         {
@@ -117,13 +117,13 @@ namespace thaums.Physics
         {
             // The orientation is never applied here; the rectangle starting at zero only keeps the
             // index inside the target bits.
-            var rotatedRect = new Rectangle(Point.Zero, targetBounds.Size);
+            var localBounds = new Rectangle(Point.Zero, targetBounds.Size);
             var collisionBounds = Rectangle.Intersect(sourceBounds, targetBounds);
             for (var x = collisionBounds.Left; x < collisionBounds.Right; x++)
                 for (var y = collisionBounds.Top; y < collisionBounds.Bottom; y++)
                 {
                     var p = new Point(x, y) - targetBounds.Location;
-                    if (rotatedRect.Contains(p) && targetBits[p.Y*targetBounds.Width + p.X] != 0)
+                    if (localBounds.Contains(p) && targetBits[p.Y*targetBounds.Width + p.X] != 0)
                         return new TestResult
                                {
                                    Collided = true,

@@ -8,7 +8,7 @@ namespace thaums.Physics
     /// </summary>
     internal class MotionSystem : System<IMobile>
     {
-        public MotionSystem(GameState game) : base(game) {}
+        public MotionSystem(GameState state) : base(state) {}
 
         public override void FixedUpdate()
         {

@@ -18,7 +18,7 @@ namespace thaums.Physics
 
         private readonly List<ICollidable> terrain = new List<ICollidable>();
 
-        public PhysicsSystem(GameState game) : base(game) {}
+        public PhysicsSystem(GameState state) : base(state) {}
 
         public override void FixedUpdate()
         {

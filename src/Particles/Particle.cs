@@ -15,7 +15,7 @@ namespace thaums.Particles
         public float Orientation;
         public float Rotation;
         /// <summary>
-        /// Lifetime left; the particle's code elsewhere decides the units.
+        /// Lifetime left, in seconds.
         /// </summary>
         public double TTL;
 

@@ -112,8 +112,8 @@ namespace thaums.Render
 		/// </summary>
 		private void CreateFringed(Texture2D unfringed, RenderTarget2D fringed)
 		{
-			// The shader needs the target size, likely to step between neighbouring texels when it
-			// finds edges.
+			// The shader needs the target size to step between neighbouring texels when it finds
+			// edges.
 			Shaders.PlatformFringe.Parameters["ViewportResolution"].SetValue(new Vector2(fringed.Width, fringed.Height));
 			Shaders.PlatformFringe.Parameters["FringeColour"].SetValue(new Vector4(1f, 0.8f, 0.3f, 1f));
 			graphics.SetRenderTarget(fringed);

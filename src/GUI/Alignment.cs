@@ -1,10 +1,10 @@
 namespace thaums.GUI
 {
+    /// <summary>
+    /// Start, Center and End place an item along an axis.
+    /// </summary>
     internal enum Alignment
     {
-        /// <summary>
-        /// Start, Center and End place an item along an axis.
-        /// </summary>
         Start,
         Center,
         End

@@ -1,10 +1,10 @@
 namespace thaums.GUI
 {
+    /// <summary>
+    /// Identifies which menu is shown.
+    /// </summary>
     internal enum Menus
     {
-        /// <summary>
-        /// Identifies which menu is shown.
-        /// </summary>
         StartMenu,
         JoinMenu,
         InGameMenu

@@ -1,10 +1,10 @@
 namespace thaums.GUI
 {
+    /// <summary>
+    /// The mouse buttons the GUI tells apart.
+    /// </summary>
     internal enum MouseButtons
     {
-        /// <summary>
-        /// The mouse buttons the GUI tells apart.
-        /// </summary>
         Left,
         Right
     }

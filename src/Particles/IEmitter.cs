@@ -11,11 +11,11 @@ namespace thaums.Particles
 
         int[] Textures { get; }
 
+        double ParticleRate { get; }
+
         /// <summary>
         /// NextParticle counts down to the next particle emission.
         /// </summary>
-        double ParticleRate { get; }
-
         double NextParticle { get; set; }
 
         List<DisplayCommand> DisplayList { get; set; }

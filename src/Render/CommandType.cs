@@ -1,10 +1,10 @@
 namespace thaums.Render
 {
+    /// <summary>
+    /// The kind of draw that a display command performs.
+    /// </summary>
     internal enum CommandType
     {
-        /// <summary>
-        /// The kind of draw that a display command performs.
-        /// </summary>
         DrawImage,
         DrawText,
         DrawBox

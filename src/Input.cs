@@ -66,7 +66,7 @@ namespace thaums {
                 this.keyHandlers[idx] = false;
 
                 // A key's counter rises each tick it is held and resets to 0 on release.
-                if (Array.IndexOf(pressedKeys, (Keys)idx) == -1) {
+                if (Array.IndexOf(pressedKeys, key) == -1) {
                     this.keyCounters[idx] = 0;
                 } else {
                     this.keyCounters[idx]++;

@@ -31,7 +31,7 @@ namespace thaums.Physics
 
                 terrain.Clear();
                 foreach (var collision in physical.Collisions)
-                    if (collision.Target.IsTerrain && !terrain.Contains(collision.Target))
+                    if (collision.Target.IsTerrain)
                         terrain.Add(collision.Target);
 
                 if (terrain.Count > 0)
